@@ -60,6 +60,7 @@ public class DrawingTests : SceneTest
             Assert.Equal(ImageFormat.Png, png.RawFormat);
             Assert.Equal(new Size(400, 300), png.Size);
         }
+        File.Delete(path);
 
         AnswerDialog(null);
         Run("click DrawingManager.CaptureScreenshot");
