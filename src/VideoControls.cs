@@ -29,7 +29,8 @@ public class VideoControls : MonoBehaviour
     // For slider dragging
     private bool isDraggingTimeline = false;
     /// <summary>
-    /// Update, seeking, skipping and the time label all do nothing until OnPrepared sets this.
+    /// Update, seeking, skipping and the time label all do nothing until Start (for a player
+    /// already prepared) or OnPrepared sets this.
     /// </summary>
     private bool isPrepared = false;
 
@@ -72,6 +73,7 @@ public class VideoControls : MonoBehaviour
         }
         else
         {
+            isPrepared = true;
             InitTimeline();
         }
 

@@ -1,3 +1,5 @@
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 public class VideoTests : SceneTest
@@ -56,6 +58,24 @@ public class VideoTests : SceneTest
         Run("click VideoControls.OnTimelinePointerDown", "slider 3.5", "click VideoControls.OnTimelinePointerUp");
         Assert.Equal(3.5, scene.player.time, 3);
         Assert.Equal("00:03 / 00:07", scene.timeLabel.text);
+    }
+
+    [Fact]
+    public void ControlsThatStartAfterTheClipIsPreparedStillSkip()
+    {
+        Launch();
+        LoadVideo("clip.mp4");
+        // A second set of controls, on an object first shown now, wired as the scene's are.
+        GameObject shownLater = new GameObject();
+        shownLater.SetActive(false);
+        VideoControls later = shownLater.AddComponent<VideoControls>();
+        foreach (FieldInfo field in typeof(VideoControls).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            if (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                field.SetValue(later, field.GetValue(scene.controls));
+        shownLater.SetActive(true);
+        Frames(1);
+        later.Forward5();
+        Assert.Equal(5.03, scene.player.time, 2);
     }
 
     [Fact]
