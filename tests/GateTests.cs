@@ -51,6 +51,12 @@ public class GateTests : SceneTest
     private const string Lock = "{\"minVersion\":\"1.2.0\",\"message\":\"Update, please\",\"url\":\"https://get.example/new\"}";
     private readonly ConfigServer server = new ConfigServer();
 
+    public override void Dispose()
+    {
+        server.Dispose();
+        base.Dispose();
+    }
+
     private string SavedPrefs() => File.ReadAllText(PlayerPrefs.FileName);
 
     /// <summary>Serves json, clicks recheck and waits until its config is saved; true when that locks.</summary>

@@ -95,7 +95,7 @@ public abstract class SceneTest : IDisposable
         Frames(1);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Quit();
         Console.SetOut(original);
