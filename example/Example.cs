@@ -150,7 +150,7 @@ public class Example
             case "wait":
                 for (int frames = (int)(Number(words[1]) / FrameSeconds); frames > 0; frames--)
                 {
-                    Thread.Sleep(33);
+                    Thread.Sleep(TimeSpan.FromSeconds(FrameSeconds));
                     if (!PlayerLoop.RunFrame(FrameSeconds))
                         return false;
                 }
